@@ -216,7 +216,7 @@ public sealed class Transform : Component
     public Vector3 InverseTransformPoint(Vector3 point)
     {
         var inParent = parent == null ? point : parent.InverseTransformPoint(point);
-        return new Vector3((System.Numerics.Vector3)(Quaternion.Inverse(localRotation) * (inParent - localPosition)) / localScale);
+        return new Vector3((N.Vector3)(Quaternion.Inverse(localRotation) * (inParent - localPosition)) / localScale);
     }
 }
 
