@@ -1,6 +1,5 @@
 using System.IO;
 using BepInEx;
-using LethalLib.Modules;
 using UnityEngine;
 
 namespace PlushPals

@@ -1,5 +1,3 @@
-using LethalLib.Modules;
-using Unity.Netcode;
 using UnityEngine;
 
 namespace PlushPals;
