@@ -11,8 +11,8 @@ internal static class PlushMaterials
     /// </summary>
     internal static void Apply(MeshRenderer[] renderers)
     {
-        var incompletePipeline = Shader.Find("HDRP/Lit");
-        if (incompletePipeline == null || !incompletePipeline.isSupported) return;
+        var litShader = Shader.Find("HDRP/Lit");
+        if (litShader == null || !litShader.isSupported) return;
         // Slots that share a material keep sharing a single replacement.
         var converted = new Dictionary<Material, Material>();
         foreach (var renderer in renderers)
@@ -22,10 +22,10 @@ internal static class PlushMaterials
             {
                 var source = materials[i];
                 // Empty slots and materials already on HDRP/Lit are left as they are.
-                if (source == null || source.shader == incompletePipeline) continue;
+                if (source == null || source.shader == litShader) continue;
                 if (!converted.TryGetValue(source, out var replacement))
                 {
-                    replacement = new Material(incompletePipeline) { name = source.name };
+                    replacement = new Material(litShader) { name = source.name };
                     replacement.SetTexture("_BaseColorMap", source.GetTexture("_MainTex"));
                     replacement.SetColor("_BaseColor", source.GetColor("_Color"));
                     replacement.SetFloat("_Smoothness", 0.15f);
