@@ -33,7 +33,7 @@ internal sealed class PlushProp : PhysicsProp
     public override void ItemActivate(bool used, bool buttonDown = true)
     {
         // Only the holding local player squeezes, on button press. The squeeze is not networked.
-        if (!buttonDown || !IsOwner || !isHeld || isPocketed || playerHeldBy == null || playerHeldBy.IsOwner == false) return;
+        if (!buttonDown || !IsOwner || !isHeld || isPocketed || playerHeldBy == null || !playerHeldBy.IsOwner) return;
         pose.Squeeze();
         if (squeezeAudio.clip == null) return;
         // Draws among the steps other than the last one and shifts past it. With last step 3, a
