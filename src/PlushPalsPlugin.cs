@@ -55,7 +55,7 @@ namespace PlushPals
             return null;
         }
 
-        private void Register(PlushDefinition definition, (AudioClip pickup, AudioClip drop) sounds)
+        private void Register(PlushDefinition definition, (AudioClip? pickup, AudioClip? drop) sounds)
         {
             var model = bundle!.LoadAsset<GameObject>(definition.ModelAsset);
             var icon = bundle.LoadAsset<Sprite>(definition.IconAsset);

@@ -26,7 +26,7 @@ internal readonly struct PlushDefinition
 
 internal static class PlushScrap
 {
-    internal static void Register(PlushDefinition definition, GameObject model, Sprite icon, (AudioClip pickup, AudioClip? drop) sounds)
+    internal static void Register(PlushDefinition definition, GameObject model, Sprite icon, (AudioClip? pickup, AudioClip? drop) sounds)
     {
         var item = CreateItem(definition, icon, sounds.drop);
         var prefab = NetworkPrefabs.CreateNetworkPrefab(item.name);
